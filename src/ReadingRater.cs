@@ -347,7 +347,7 @@ namespace telleza
 			char[] c = wd.ToLower().ToCharArray();
 			// Each letter becomes a sound-class code: 'v' for a vowel, 'c' for a consonant, 'y' is
 			// kept, and 'e', 't' and 'd' depend on their position from the end. For example,
-			// "reading" becomes "cvvcvcc", and "parted" becomes "cvccte".
+			// "reading" becomes "cvvcvcc", and "parted" becomes "cvctec".
 			for (int i = 0; i < c.Length; i++)
 			{
 				switch (c[i])
