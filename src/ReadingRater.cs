@@ -27,9 +27,10 @@ namespace telleza
 		}
 		public void RemoveData(string word)
 		{
-			// ArrayList.Remove drops only the first match, so an entry added twice stays once.
-			if (polylist.Contains(word)) polylist.Remove(word);
-			if (nonpolylist.Contains(word)) nonpolylist.Remove(word);
+			// ArrayList.Remove drops only the first match, so it repeats until no copy of an entry added
+			// twice is left.
+			while (polylist.Contains(word)) polylist.Remove(word);
+			while (nonpolylist.Contains(word)) nonpolylist.Remove(word);
 		}
 		/// <summary>
 		/// True if the pattern is in either list, whichever way it was taught.
@@ -304,9 +305,11 @@ namespace telleza
 			text = text.Replace("....", ".");
 			text = text.Replace("...", ".");
 			text = text.Replace("..", ".");
+			text = text.TrimEnd();
 			try
 			{
-				// A final terminator is dropped so Split does not count an empty last sentence.
+				// With trailing whitespace trimmed, a final terminator is dropped so Split does not count an
+				// empty last sentence.
 				// The catch covers empty text.
 				if (text.Substring(text.Length - 1, 1) == "." || text.Substring(text.Length - 1, 1) == "!" ||
 					text.Substring(text.Length - 1, 1) == "?") 
@@ -422,6 +425,7 @@ namespace telleza
 		public void LearnThesePolyWords(ArrayList words)
 		{
 			ArrayList fingerPrints = GetFingerPrints(words);
+			if (null == fingerPrints) return;
 			foreach (string w in fingerPrints)
 			{
 				rData.AddData(md5(w), true);
@@ -431,6 +435,7 @@ namespace telleza
 		public void LearnTheseNonPolyWords(ArrayList nonPolyWords)
 		{
 			ArrayList fingerPrints = GetFingerPrints(nonPolyWords);
+			if (null == fingerPrints) return;
 			foreach (string w in fingerPrints)
 			{
 				rData.AddData(md5(w), false);

@@ -73,6 +73,8 @@ public class ReadingRaterTests : IDisposable
 
 		rater.GetReadingLevel("Hello there... Once more words here!");
 		Assert.Equal(2, rater.SentenceCount);
+		rater.GetReadingLevel("Hello there. Once more words here! \n");
+		Assert.Equal(2, rater.SentenceCount);
 
 		Assert.Equal(0, rater.GetReadingLevel(""));
 		Assert.Equal(-1, rater.ErrorCount);
@@ -104,6 +106,8 @@ public class ReadingRaterTests : IDisposable
 		rater.LearnSingleNonPolyWord("there");
 		rater.LearnThesePolyWords(new ArrayList(new string[] { "reading", "beautiful" }));
 		rater.LearnTheseNonPolyWords(new ArrayList(new string[] { "house" }));
+		rater.LearnThesePolyWords(new ArrayList());
+		rater.LearnTheseNonPolyWords(new ArrayList());
 		Assert.True(rater.HaveLearned("carted"));
 		Assert.False(rater.HaveLearned("jumped"));
 		rater.GetReadingLevel("Parted there reading beautiful house.");
@@ -123,7 +127,7 @@ public class ReadingRaterTests : IDisposable
 		rater.LearnSinglePolyWord("parted");
 		rater.LearnSinglePolyWord("parted");
 		rater.Forget("parted");
-		Assert.True(rater.HaveLearned("parted"));
+		Assert.False(rater.HaveLearned("parted"));
 	}
 
 	[Fact]
