@@ -185,14 +185,12 @@ namespace telleza
 				IFormatter formatter = new BinaryFormatter();
 				formatter.Binder = new RateDataBinder();
 				Stream stream = new FileStream(GetPath() + "rr.dat", FileMode.Open, FileAccess.Read, FileShare.Read);
-				RateData ob = (RateData)formatter.Deserialize(stream);
+				rData = (RateData)formatter.Deserialize(stream);
 				stream.Close();
-				rData = ob;
 			}
 			else
 			{
-				RateData ob = new RateData();
-				rData = ob;
+				rData = new RateData();
 			}
 		}
 		/// <summary>
@@ -203,9 +201,8 @@ namespace telleza
 		{
 			String s = Application.ExecutablePath;
 			String[] mods = s.Split(new Char [] {'\\'});
-			String file = mods[mods.Length - 1].ToString();
-			string m = Application.ExecutablePath.TrimEnd(file.ToCharArray());
-			return m;
+			String file = mods[mods.Length - 1];
+			return Application.ExecutablePath.TrimEnd(file.ToCharArray());
 		}
 		private void SerializeData()
 		{
@@ -329,7 +326,7 @@ namespace telleza
 			{
 				wordCount++;
 				if (mt.ToString().Length > 4)
-					list.Add(mt.Value.ToString());
+					list.Add(mt.Value);
 			}
 			list.TrimToSize();
 			return list;
